@@ -67,9 +67,9 @@ namespace itask
         }
 
         public static void restart() {
-            // The flag is set before Application.Restart starts shutting down.
+            // The message loop ends here; Program restarts once the mutex is released.
             Program.restart = true;
-            Application.Restart();
+            Application.Exit();
         }
 
         public static void exit() {

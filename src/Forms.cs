@@ -62,11 +62,10 @@ namespace itask
             foreach (Control c in cs)
             {
                 if (!unitName.Equals(c.Name)) continue;
-                // Only controls sitting directly in the form's own collection are removed this
-                // way. A control nested in panelContent or another parent is not detached by this
-                // call. The unit also stays in form.Components, so readUnit and writeUnit can
-                // still reach it.
-                form.Controls.Remove(c);
+                // The control is detached from the parent that holds it, panelContent or another
+                // unit. The unit stays in form.Components, so readUnit and writeUnit can still
+                // reach it.
+                c.Parent.Controls.Remove(c);
             }
         }
 
@@ -92,7 +91,7 @@ namespace itask
         /// control) or a MenuStrip or menu item (for a menu item), the unit is registered but not
         /// shown. A duplicate name throws in Components.Add.
         /// </summary>
-        private static void addControl(SceneForm form, Component u)
+        private static void addControl(SceneForm form, System.ComponentModel.Component u)
         {
             Control panelContent = form.Controls["panelContent"];
             if (u is Control)
@@ -113,7 +112,7 @@ namespace itask
                     String parentName = name.Substring(0, name.LastIndexOf("."));
                     if (form.Components.ContainsKey(parentName))
                     {
-                        Component parentComponent = form.Components[parentName];
+                        System.ComponentModel.Component parentComponent = form.Components[parentName];
                         if (parentComponent is Control)
                         {
                             Control parentControl = (Control)parentComponent;
@@ -133,7 +132,7 @@ namespace itask
                     String parentName = name.Substring(0, name.LastIndexOf("."));
                     if (form.Components.ContainsKey(parentName))
                     {
-                        Component parentComponent = form.Components[parentName];
+                        System.ComponentModel.Component parentComponent = form.Components[parentName];
                         if (parentComponent is MenuStrip)
                         {
                             MenuStrip parentMenu = (MenuStrip)parentComponent;
@@ -255,7 +254,7 @@ namespace itask
             if (!containsScene(sceneName)) return;
             SceneForm form = forms[sceneName];
             if (!form.Components.ContainsKey(unitName)) return;
-            Component u = form.Components[unitName];
+            System.ComponentModel.Component u = form.Components[unitName];
             if (u is Control)
             {
                 // Control
@@ -1471,7 +1470,7 @@ namespace itask
             if (!containsScene(sceneName)) return "";
             SceneForm form = forms[sceneName];
             if (!form.Components.ContainsKey(unitName)) return "";
-            Component u = form.Components[unitName];
+            System.ComponentModel.Component u = form.Components[unitName];
             if (u is Control)
             {
                 // Control
