@@ -17,25 +17,25 @@ namespace itask
         public static void play(string file)
         {
             // An earlier file still open under the alias would make the open fail.
-            send("close " + ALIAS, false);
-            send("open \"" + file + "\" type mpegvideo alias " + ALIAS, true);
-            send("play " + ALIAS, true);
+            send("close " + ALIAS);
+            send("open \"" + file + "\" type mpegvideo alias " + ALIAS);
+            send("play " + ALIAS);
         }
 
         public static void pause()
         {
-            send("pause " + ALIAS, true);
+            send("pause " + ALIAS);
         }
 
         public static void resume()
         {
-            send("resume " + ALIAS, true);
+            send("resume " + ALIAS);
         }
 
         public static void stop()
         {
-            send("stop " + ALIAS, false);
-            send("close " + ALIAS, false);
+            send("stop " + ALIAS);
+            send("close " + ALIAS);
         }
 
         public static int length()
@@ -48,30 +48,21 @@ namespace itask
             return status("position");
         }
 
-        // 0 when nothing is open or the answer is not a number.
+        // 0 when nothing is open.
         private static int status(string item)
         {
             StringBuilder buffer = new StringBuilder(128);
-            int res = mciSendString("status " + ALIAS + " " + item, buffer, buffer.Capacity, IntPtr.Zero);
-            if (0 != res) return 0;
+            mciSendString("status " + ALIAS + " " + item, buffer, buffer.Capacity, IntPtr.Zero);
             int value;
-            return int.TryParse(buffer.ToString().Trim(), out value) ? value : 0;
+            int.TryParse(buffer.ToString(), out value);
+            return value;
         }
 
-        // A failed command throws when it must succeed, else it is only logged.
-        private static void send(string command, bool required)
+        // A failed command is logged; the step goes on.
+        private static void send(string command)
         {
             int res = mciSendString(command, null, 0, IntPtr.Zero);
-            if (0 == res)
-            {
-                Logger.Debug(typeof(MediaMp3), command);
-                return;
-            }
-            if (required)
-            {
-                throw new InvalidOperationException("mci[" + command + "] failed: " + res);
-            }
-            Logger.Debug(typeof(MediaMp3), "mci[" + command + "] failed: " + res);
+            Logger.Debug(typeof(MediaMp3), "mci[" + command + "] => " + res);
         }
     }
 }
