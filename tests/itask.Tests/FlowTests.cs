@@ -89,9 +89,7 @@ namespace itask.Tests
         public void LogWriteGoesToTheLogFile()
         {
             Assert.True(run(task("log", "GLOBAL WRITE|LOG_V|marker-" + System.Guid.NewGuid(), "LOG WRITE|info|line ${LOG_V}")));
-            string path = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "logs", "itask.log");
-            string log = new System.IO.StreamReader(new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)).ReadToEnd();
-            Assert.Contains("line " + Globals.getGlobal("LOG_V"), log);
+            Assert.Contains("INFO  itask.Action - line " + Globals.getGlobal("LOG_V"), log());
         }
     }
 }

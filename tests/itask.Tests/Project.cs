@@ -68,6 +68,18 @@ namespace itask.Tests
             return Tasks.performTask(first);
         }
 
+        /// <summary>
+        /// What the program has logged so far.
+        /// </summary>
+        public static string log()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", "itask.log");
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
         public static void pump(int ms)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using static itask.Tests.Project;
@@ -43,12 +44,17 @@ namespace itask.Tests
             Globals.setGlobal("T_WHO", "world");
             Assert.True(run(task("tAlert", "THIS SHOW|ALERT|Greeting|hello ${T_WHO}", "THIS SHOW|TIP|Tip|tip ${T_WHO}")));
             Assert.Equal("Greeting", seen);
+            pump(200);
+            Assert.Contains(Application.OpenForms.Cast<Form>(), f => "tip world".Equals(f.Text));
         }
 
         [Fact]
         public void LoadRunsTheScriptInTheWindowsBrowser()
         {
-            Assert.True(run(task("tLoad", "THIS LOAD|alert(1)")));
+            string script = "alert('" + Guid.NewGuid() + "')";
+            Assert.True(run(task("tLoad", "THIS LOAD|" + script)));
+            // The browser stand-in has no script engine and answers with a script error.
+            Assert.Contains("scene[itask] task[] script error at [about:blank]: no script engine in the browser stand-in: " + script, log());
         }
 
         /// <summary>
