@@ -567,14 +567,14 @@ namespace itask
                         {
                             case "LOAD":
                                 // LOAD and WAIT make the identical call and both store the result.
-                                // PLAY runs the same call and discards the result.
+                                // PLAY starts the command in the background and does not wait.
                                 Globals.setGlobal(args[0], Apps.cmd(Util.val(args[1])));
                                 break;
                             case "WAIT":
                                 Globals.setGlobal(args[0], Apps.cmd(Util.val(args[1])));
                                 break;
                             case "PLAY":
-                                Apps.cmd(Util.val(args[0]));
+                                Apps.cmdInBackground(Util.val(args[0]));
                                 break;
                         }
                         break;

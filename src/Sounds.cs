@@ -21,8 +21,8 @@ namespace itask
 
         private const int STEP = 10;
 
-        // The volume muteOn replaced, put back by muteOff.
-        private static int mutedVolume = 100;
+        // The volume muteOn replaced, put back by muteOff; -1 when not muted.
+        private static int mutedVolume = -1;
 
         public static void beep(int frequency, int ms)
         {
@@ -69,13 +69,16 @@ namespace itask
 
         public static void muteOn()
         {
-            mutedVolume = getVolume();
+            // A second muteOn keeps the volume the first one remembered.
+            if (mutedVolume < 0) mutedVolume = getVolume();
             setVolume(0);
         }
 
         public static void muteOff()
         {
+            if (mutedVolume < 0) return;
             setVolume(mutedVolume);
+            mutedVolume = -1;
         }
 
         // The volume in percent, read from the left channel.

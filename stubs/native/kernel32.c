@@ -9,6 +9,15 @@
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
+#include <errno.h>
+#include <time.h>
+
+/* Sleeps ms, going on after the signals Mono's collector sends. */
+static void sleep_ms(long ms)
+{
+    struct timespec t = { ms / 1000, (ms % 1000) * 1000000L };
+    while (nanosleep(&t, &t) && errno == EINTR) {}
+}
 
 #define API __attribute__((visibility("default")))
 
@@ -103,6 +112,6 @@ API int Beep(int frequency, int ms)
         return 0;
     }
     fprintf(stderr, "kernel32: Beep %d Hz %d ms (beep %ld)\n", frequency, ms, ++beeps);
-    if (ms > 0) usleep(ms * 1000L);
+    if (ms > 0) sleep_ms(ms);
     return 1;
 }

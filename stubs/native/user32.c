@@ -15,6 +15,14 @@
 #include <string.h>
 #include <time.h>
 #include <unistd.h>
+#include <errno.h>
+
+/* Sleeps ms, going on after the signals Mono's collector sends. */
+static void sleep_ms(long ms)
+{
+    struct timespec t = { ms / 1000, (ms % 1000) * 1000000L };
+    while (nanosleep(&t, &t) && errno == EINTR) {}
+}
 
 typedef struct { int left, top, right, bottom; } RECT;
 typedef int (*EnumWindowsProc)(intptr_t hwnd, intptr_t lparam);
@@ -313,7 +321,7 @@ API int AnimateWindow(intptr_t hwnd, int time, int flags)
     int ok = top && viewable(top) == !!(flags & AW_HIDE);
     xend();
     if (!ok) return 0;
-    if (time > 0) usleep(time * 1000L);
+    if (time > 0) sleep_ms(time);
     if (!xbegin()) return 0;
     if (flags & AW_HIDE) XUnmapWindow(dpy, top);
     else if (flags & AW_ACTIVATE) activate(top);
