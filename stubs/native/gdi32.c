@@ -38,5 +38,6 @@ API uint32_t GetPixel(intptr_t hdc, int x, int y)
         }
     }
     xend();
+    fprintf(stderr, "gdi32: GetPixel %d,%d -> 0x%06x\n", x, y, (unsigned)color);
     return color;
 }

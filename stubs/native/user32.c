@@ -111,10 +111,15 @@ API intptr_t GetDC(intptr_t hwnd)
     if (!hwnd) dc = root();
     else if (XGetWindowAttributes(dpy, hwnd, &a)) dc = hwnd;
     xend();
+    fprintf(stderr, "user32: GetDC %ld -> %ld\n", (long)hwnd, (long)dc);
     return dc;
 }
 
-API int ReleaseDC(intptr_t hwnd, intptr_t hdc) { return hdc != 0; }
+API int ReleaseDC(intptr_t hwnd, intptr_t hdc)
+{
+    fprintf(stderr, "user32: ReleaseDC %ld\n", (long)hdc);
+    return hdc != 0;
+}
 
 static int locked;
 
@@ -139,6 +144,7 @@ API intptr_t GetForegroundWindow(void)
         top = toplevel(focus);
     intptr_t h = viewable(top) ? (intptr_t)handle_of(top) : 0;
     xend();
+    fprintf(stderr, "user32: GetForegroundWindow -> %ld\n", (long)h);
     return h;
 }
 
@@ -160,6 +166,7 @@ API intptr_t FindWindow(const char *cls, const char *name)
     }
     free(list);
     xend();
+    fprintf(stderr, "user32: FindWindow class \"%s\" title \"%s\" -> %ld\n", cls ? cls : "", name ? name : "", (long)found);
     return found;
 }
 
@@ -170,6 +177,7 @@ API int EnumWindows(EnumWindowsProc proc, intptr_t lparam)
     Window *list = toplevels(&n);
     for (unsigned i = 0; i < n; i++) list[i] = handle_of(list[i]);
     xend();
+    fprintf(stderr, "user32: EnumWindows %u windows\n", n);
     /* The callback runs unlocked: it may call back into this library. */
     for (unsigned i = 0; i < n && proc((intptr_t)list[i], lparam); i++) ;
     free(list);
@@ -193,6 +201,7 @@ API int GetWindowText(intptr_t hwnd, char *buf, int max)
     }
     buf[len] = 0;
     xend();
+    fprintf(stderr, "user32: GetWindowText %ld -> \"%s\"\n", (long)hwnd, buf);
     return len;
 }
 
@@ -210,7 +219,10 @@ API int GetWindowRect(intptr_t hwnd, RECT *rect)
         rect->right = rect->left + a.width + 2 * a.border_width;
         rect->bottom = rect->top + a.height + 2 * a.border_width;
         ok = 1;
-    }
+        fprintf(stderr, "user32: GetWindowRect %ld -> %d,%d %dx%d\n", (long)hwnd, rect->left, rect->top,
+                rect->right - rect->left, rect->bottom - rect->top);
+    } else
+        fprintf(stderr, "user32: GetWindowRect %ld -> no window\n", (long)hwnd);
     xend();
     return ok;
 }
@@ -220,6 +232,7 @@ API int IsWindowVisible(intptr_t hwnd)
     if (!xbegin()) return 0;
     int v = viewable(toplevel(hwnd));
     xend();
+    fprintf(stderr, "user32: IsWindowVisible %ld -> %d\n", (long)hwnd, v);
     return v;
 }
 
@@ -294,6 +307,7 @@ API int ShowWindow(intptr_t hwnd, int cmd)
         break;
     }
     xend();
+    fprintf(stderr, "user32: ShowWindow %ld %d (was visible %d)\n", (long)hwnd, cmd, was);
     return was;
 }
 
@@ -307,9 +321,17 @@ static int bring(intptr_t hwnd)
     return ok;
 }
 
-API int SetForegroundWindow(intptr_t hwnd) { return bring(hwnd); }
+API int SetForegroundWindow(intptr_t hwnd)
+{
+    fprintf(stderr, "user32: SetForegroundWindow %ld\n", (long)hwnd);
+    return bring(hwnd);
+}
 
-API int BringWindowToTop(intptr_t hwnd) { return bring(hwnd); }
+API int BringWindowToTop(intptr_t hwnd)
+{
+    fprintf(stderr, "user32: BringWindowToTop %ld\n", (long)hwnd);
+    return bring(hwnd);
+}
 
 /* Takes dwTime ms, then shows the window (activated with AW_ACTIVATE) or hides it (AW_HIDE). It
  * fails, as on Windows, when the window is already in the state asked for. */
@@ -320,6 +342,7 @@ API int AnimateWindow(intptr_t hwnd, int time, int flags)
     Window top = toplevel(hwnd);
     int ok = top && viewable(top) == !!(flags & AW_HIDE);
     xend();
+    fprintf(stderr, "user32: AnimateWindow %ld %d ms flags 0x%x -> %d\n", (long)hwnd, time, flags, ok);
     if (!ok) return 0;
     if (time > 0) sleep_ms(time);
     if (!xbegin()) return 0;
@@ -335,6 +358,7 @@ API int SetCursorPos(int x, int y)
     if (!xbegin()) return 0;
     XTestFakeMotionEvent(dpy, -1, x, y, CurrentTime);
     xend();
+    fprintf(stderr, "user32: SetCursorPos %d,%d\n", x, y);
     return 1;
 }
 
@@ -362,6 +386,7 @@ API void mouse_event(int flags, int dx, int dy, int data, int extra)
         }
     }
     xend();
+    fprintf(stderr, "user32: mouse_event flags 0x%x data %d\n", flags, data);
 }
 
 /* Key presses (by X keycode) and button presses (by X button) counted since the first call of
@@ -490,5 +515,7 @@ API short GetAsyncKeyState(int vk)
     seen[vk] = count;
     was_down[vk] = down;
     xend();
+    /* The keyboard monitor asks for every key each second: only a key down or pressed is told. */
+    if (down || pressed) fprintf(stderr, "user32: GetAsyncKeyState 0x%02x -> down %d pressed %d\n", vk, down, pressed);
     return (short)((down ? 0x8000 : 0) | pressed);
 }
