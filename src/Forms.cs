@@ -1818,9 +1818,10 @@ namespace itask
 
         private static void unit_MouseEnter(object sender, EventArgs e)
         {
-            Control c = (Control)sender;
-            // Tag property
-            Dictionary<string, string> ts = (Dictionary<String, String>)c.Tag;
+            // Tag property, of a control or of a menu item
+            Dictionary<string, string> ts = null;
+            if (sender is Control) ts = (Dictionary<String, String>)((Control)sender).Tag;
+            else if (sender is ToolStripMenuItem) ts = (Dictionary<String, String>)((ToolStripMenuItem)sender).Tag;
             if (null != ts)
             {
                 String mouseEnter = ts["mouseEnter"];
@@ -1834,9 +1835,10 @@ namespace itask
 
         private static void unit_MouseLeave(object sender, EventArgs e)
         {
-            Control c = (Control)sender;
-            // Tag property
-            Dictionary<string, string> ts = (Dictionary<String, String>)c.Tag;
+            // Tag property, of a control or of a menu item
+            Dictionary<string, string> ts = null;
+            if (sender is Control) ts = (Dictionary<String, String>)((Control)sender).Tag;
+            else if (sender is ToolStripMenuItem) ts = (Dictionary<String, String>)((ToolStripMenuItem)sender).Tag;
             if (null != ts)
             {
                 String mouseLeave = ts["mouseLeave"];
@@ -1854,9 +1856,10 @@ namespace itask
         /// </summary>
         private static void unit_MouseMove(object sender, MouseEventArgs e)
         {
-            Control c = (Control)sender;
-            // Tag property
-            Dictionary<string, string> ts = (Dictionary<String, String>)c.Tag;
+            // Tag property, of a control or of a menu item
+            Dictionary<string, string> ts = null;
+            if (sender is Control) ts = (Dictionary<String, String>)((Control)sender).Tag;
+            else if (sender is ToolStripMenuItem) ts = (Dictionary<String, String>)((ToolStripMenuItem)sender).Tag;
             if (null != ts)
             {
                 String mouseMove = ts["mouseMove"];

@@ -120,7 +120,9 @@ namespace itask
             int index = 0;
             int count = actions.Count;
 
-            while (index < count)
+            // The loop runs once more at index == count so that the flow locals set by the last
+            // action act in this run too.
+            while (index <= count)
             {
                 // The control locals are checked in a fixed order: return, then skip, then goto,
                 // then goto_label. Only one of them takes effect per pass; the rest stay set until
@@ -211,6 +213,8 @@ namespace itask
                     // then runs as if no jump had been asked for.
                     setLocal("goto_label", "");
                 }
+
+                if (index >= count) break;
 
                 Logger.Debug(typeof(Task), "task[" + this.name + "] perform action[" + (index + 1) + "]");
 

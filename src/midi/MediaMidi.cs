@@ -58,13 +58,20 @@ namespace itask.midi
             midiOutShortMsg(handle, PROGRAM_CHANGE | (program << 8));
         }
 
+        /// <summary>
+        /// The score, tempo and beat are read here, so a bad one throws to the caller and nothing
+        /// plays.
+        /// </summary>
         public void Play()
         {
+            List<Note> notes = musicScore.Notes;
+            int beatsPerBar = musicScore.BeatsPerBar;
+            if (musicScore.BeatsPerMinute <= 0) throw new ArgumentOutOfRangeException("BeatsPerMinute");
+            double msPerBeat = 60000.0 / musicScore.BeatsPerMinute;
             halt();
             open();
             running = true;
-            List<Note> notes = musicScore.Notes;
-            thread = new Thread(() => run(notes, 60000.0 / musicScore.BeatsPerMinute, musicScore.BeatsPerBar));
+            thread = new Thread(() => run(notes, msPerBeat, beatsPerBar));
             thread.IsBackground = true;
             thread.Start();
         }

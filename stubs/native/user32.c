@@ -280,7 +280,7 @@ API int ShowWindow(intptr_t hwnd, int cmd)
             long place[4] = { 0, 0, a.width, a.height };
             int x, y;
             XTranslateCoordinates(dpy, top, root(), 0, 0, &x, &y, &child);
-            place[0] = x, place[1] = y;
+            place[0] = x - a.border_width, place[1] = y - a.border_width;
             XChangeProperty(dpy, top, restore, XA_INTEGER, 32, PropModeReplace,
                             (unsigned char *)place, 4);
             XMoveResizeWindow(dpy, top, 0, 0, DisplayWidth(dpy, DefaultScreen(dpy)),

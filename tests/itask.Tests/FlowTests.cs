@@ -41,6 +41,22 @@ namespace itask.Tests
         }
 
         [Fact]
+        public void AFlowStepThatEndsTheTaskActsInTheSameRun()
+        {
+            Assert.True(run(task("flowLast",
+                "GLOBAL WRITE|F_L|0",
+                "top:GLOBAL ADD|F_L|1",
+                "FLOW IF|F_L|<|3|1",
+                "FLOW GOTO_LABEL|top")));
+            Assert.Equal("3", Globals.getGlobal("F_L"));
+
+            Globals.setGlobal("F_E", "0");
+            Assert.True(run(task("flowEnd", "GLOBAL ADD|F_E|1", "FLOW RETURN")));
+            Assert.True(Tasks.performTask("flowEnd"));
+            Assert.Equal("2", Globals.getGlobal("F_E"));
+        }
+
+        [Fact]
         public void WaitBlocksAndAFailedActionStopsTheTask()
         {
             System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();

@@ -237,6 +237,22 @@ namespace itask.Tests
             Assert.Equal(IntPtr.Zero, field<IntPtr>(midi, "handle"));
         }
 
+        [Fact]
+        public void MidiWithABadTempoOrBeatPlaysNothingAndTheNextPlays()
+        {
+            MediaMidi midi = null;
+            foreach (string bad in new[] { "4/4|0", "three/4|600" })
+            {
+                Assert.True(step("MIDI PLAY|0|" + bad + "|C|1 2 3"));
+                midi = (MediaMidi)typeof(Midis).GetField("midi", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                Thread.Sleep(100);
+                Assert.Equal("0 False", midi.Position + " " + field<bool>(midi, "running"));
+            }
+            Assert.True(step("MIDI PLAY|0|4/4|600|C|1 2 3 4 5"));
+            Assert.True(until(() => midi.Position > 0));
+            Assert.True(step("MIDI STOP"));
+        }
+
         // Files of a fake power supply folder, each "NAME/file=text".
         static void put(string root, params string[] files)
         {

@@ -97,7 +97,7 @@ namespace itask.Tests
             Forms.destroyScene("sUnits");
         }
 
-        private static void raise(Control c, string method, EventArgs e)
+        private static void raise(object c, string method, EventArgs e)
         {
             c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
         }
@@ -107,6 +107,7 @@ namespace itask.Tests
         {
             load("", "", "<scene><name>sEvents</name><props></props><units>"
                 + unit("TEXTBOX", "input", prop("keyDown", "eKey") + prop("keyPress", "ePress") + prop("mouseMove", "eMove") + prop("mouseEnter", "eEnter") + prop("mouseLeave", "eLeave") + prop("allowDrop", "true") + prop("dragDrop", "eDrop"))
+                + unit("MENU", "menu", "") + unit("MENU_ITEM", "menu.edit", prop("text", "Edit") + prop("mouseEnter", "eMenu"))
                 + "</units></scene>",
                 task("eCreate", "SCENE CREATE|sEvents", "SCENE SHOW|sEvents")
                 + task("eKey", "LOCAL READ|E_KEY|KeyValue", "LOCAL READ|E_SHIFT|Shift")
@@ -114,7 +115,8 @@ namespace itask.Tests
                 + task("eMove", "LOCAL READ|E_X|x")
                 + task("eEnter", "GLOBAL WRITE|E_IN|in")
                 + task("eLeave", "GLOBAL WRITE|E_IN|out")
-                + task("eDrop", "LOCAL READ|E_FILE|file"));
+                + task("eDrop", "LOCAL READ|E_FILE|file")
+                + task("eMenu", "GLOBAL WRITE|E_MENU|edit"));
             Assert.True(Tasks.performTask("eCreate"));
             Control input = control("sEvents", "input");
             raise(input, "OnKeyDown", new KeyEventArgs(Keys.A));
@@ -131,6 +133,8 @@ namespace itask.Tests
             Assert.Equal("7", Globals.getGlobal("E_X"));
             Assert.Equal("out", Globals.getGlobal("E_IN"));
             Assert.Equal("/tmp/dropped.txt", Globals.getGlobal("E_FILE"));
+            raise(((MenuStrip)control("sEvents", "menu")).Items[0], "OnMouseEnter", EventArgs.Empty);
+            Assert.Equal("edit", Globals.getGlobal("E_MENU"));
             Forms.destroyScene("sEvents");
         }
 
