@@ -21,7 +21,7 @@ namespace itask {
 
         /// <summary>
         /// Runs the text through cmd.exe /c and returns only standard output. Error output is
-        /// redirected but not included in the result.
+        /// redirected and read away, but not included in the result.
         /// </summary>
         public static string cmd(string command) {
             Process cmd = new Process();
@@ -33,6 +33,8 @@ namespace itask {
             cmd.StartInfo.RedirectStandardError = true;//重定向错误流。
             cmd.StartInfo.CreateNoWindow = true;//是否在新窗口启动该进程。
             cmd.Start();
+            // Drained in the background, so a command that writes much to it does not block.
+            cmd.BeginErrorReadLine();
             // This line goes to the command's standard input, so a command that reads input gets a
             // line instead of waiting on the stream.
             cmd.StandardInput.WriteLine("exit");//执行退出命令。
@@ -40,6 +42,8 @@ namespace itask {
             string tmp = cmd.StandardOutput.ReadToEnd();
             // The output is read to its end first, so the caller is blocked until the command
             // closes its output.
+            cmd.WaitForExit();
+            cmd.Close();
             return tmp;
         }
         /// <summary>
@@ -73,10 +77,13 @@ namespace itask {
             if( name.Contains( ":" ) ) {
                 apps = Process.GetProcesses();
                 foreach( Process app in apps ) {
-                    if( app.MainModule.FileName.Equals( name ) ) {
-                        res = app;
-                        break;
-                    }
+                    // A process whose module cannot be read, such as a system one, is passed over.
+                    try {
+                        if( app.MainModule.FileName.Equals( name ) ) {
+                            res = app;
+                            break;
+                        }
+                    } catch { }
                 }
             } else {
                 apps = Process.GetProcessesByName( name );

@@ -20,9 +20,9 @@ namespace itask
         /// <summary>
         /// The value _lopen returns when it cannot open the file.
         /// </summary>
-        public static readonly IntPtr HFILE_ERROR = new IntPtr(-1);
+        public const int HFILE_ERROR = -1;
         [DllImport("kernel32.dll")]
-        public static extern IntPtr _lopen(string lpPathName, int iReadWrite);
+        public static extern int _lopen(string lpPathName, int iReadWrite);
         [DllImport("kernel32.dll")]
         public static extern bool CloseHandle(IntPtr hObject);
 
@@ -96,8 +96,8 @@ namespace itask
         public static bool isFileInUse(string path)
         {
             // Any open failure counts as "in use", including a missing file or denied access.
-            IntPtr vHandle = _lopen(path, Files.OF_READWRITE | Files.OF_SHARE_DENY_NONE);
-            CloseHandle(vHandle);
+            int vHandle = _lopen(path, Files.OF_READWRITE | Files.OF_SHARE_DENY_NONE);
+            CloseHandle(new IntPtr(vHandle));
             return (vHandle == HFILE_ERROR);
         }
         public static bool writeFile(string path, string content, bool append, string encoding)

@@ -63,10 +63,17 @@ namespace itask
             {
                 if (!unitName.Equals(c.Name)) continue;
                 // The control is detached from the parent that holds it, panelContent or another
-                // unit. The unit stays in form.Components, so readUnit and writeUnit can still
-                // reach it.
+                // unit.
                 c.Parent.Controls.Remove(c);
             }
+            // A menu item is taken off the menu or menu item that holds it.
+            if (form.Components.ContainsKey(unitName) && form.Components[unitName] is ToolStripItem)
+            {
+                ToolStripItem ti = (ToolStripItem)form.Components[unitName];
+                if (null != ti.Owner) ti.Owner.Items.Remove(ti);
+            }
+            // The unit leaves form.Components too, so the name can be created again.
+            form.Components.Remove(unitName);
         }
 
         public static void destroyScene(String sceneName)
@@ -995,8 +1002,9 @@ namespace itask
                     case "click":
                         // The task name is stored in the unit's Tag before the handler is
                         // subscribed, because the handler looks it up there. Writing the same
-                        // event again adds another subscription, so the task runs once per write.
+                        // event again replaces the subscription, so the task runs once a click.
                         ts[propName] = value;
+                        c.Click -= new EventHandler(unit_Click);
                         c.Click += new EventHandler(unit_Click);
                         break;
                     case "keyUp":
@@ -1191,6 +1199,7 @@ namespace itask
                         break;
                     case "click":
                         ts[propName] = value;
+                        c.Click -= new EventHandler(unit_Click);
                         c.Click += new EventHandler(unit_Click);
                         break;
                     case "allowDrop":
@@ -1750,7 +1759,7 @@ namespace itask
 
         /// <summary>
         /// Shared by dragEnter, dragOver and dragDrop. Only the first dropped file path is passed
-        /// to the task, as the local "file". The data must be a file drop, or the cast fails.
+        /// to the task, as the local "file"; for data that is not a file drop it is "".
         /// </summary>
         private static void execDrag(object sender, DragEventArgs e, String tagName)
         {
@@ -1773,7 +1782,8 @@ namespace itask
                 if (null != dragV)
                 {
                     Task task = Tasks.getTask(dragV);
-                    String file = ((Array)e.Data.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
+                    Array files = (Array)e.Data.GetData(DataFormats.FileDrop);
+                    String file = null == files ? "" : files.GetValue(0).ToString();
                     task.setLocal("file", file);
                     task.perform();
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Security;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
@@ -113,6 +114,7 @@ namespace itask
                 case "removed":
                     // bool.Parse throws on anything but true or false, ignoring case.
                     profile.Removed = bool.Parse(value);
+                    fireEnabled();
                     break;
                 case "name":
                     // 如果改名了, 则删除再新增
@@ -166,7 +168,9 @@ namespace itask
 				XmlDocument document = new XmlDocument();
 				document.Load(file);
 				XmlNode root = document.SelectSingleNode("setting");
-				XmlNode profilesNode = root.SelectSingleNode("profiles");
+				// A file that is no setting or holds no profiles is passed over.
+				XmlNode profilesNode = null == root ? null : root.SelectSingleNode("profiles");
+				if (null == profilesNode) continue;
 				XmlNodeList profileNodes = profilesNode.SelectNodes("profile");
 				foreach (XmlNode profileNode in profileNodes)
 				{
@@ -181,14 +185,13 @@ namespace itask
 						else
 						{
 							profileNode.Attributes["global"].Value = profile.Global;
-							// Values are concatenated without escaping; only op is wrapped in
-							// CDATA, so op may hold characters such as < or & that the other
-							// fields may not.
+							// Name, value and task are escaped and op is wrapped in CDATA, so
+							// each may hold characters such as < or &.
 							profileNode.InnerXml = "<enabled>" + ((profile.Enabled).ToString()).ToLower() + "</enabled>" +
-							"<name>" + profile.Name + "</name>" +
+							"<name>" + SecurityElement.Escape(profile.Name) + "</name>" +
 							"<op><![CDATA[" + profile.Op + "]]></op>" +
-							"<value>" + profile.Value + "</value>" +
-							"<task>" + profile.TaskName + "</task>";
+							"<value>" + SecurityElement.Escape(profile.Value) + "</value>" +
+							"<task>" + SecurityElement.Escape(profile.TaskName) + "</task>";
 						}
 						// Leaves the loop right after the match, since RemoveChild would otherwise
 						// alter the list being iterated.
@@ -223,12 +226,12 @@ namespace itask
                             "<setting>" +
                             "<monitors></monitors>" +
                             "<profiles>" +
-                            "<profile global=\"" + profile.Global + "\">" +
+                            "<profile global=\"" + SecurityElement.Escape(profile.Global) + "\">" +
                             "<enabled>" + ((profile.Enabled).ToString()).ToLower() + "</enabled>" +
-                            "<name>" + profile.Name + "</name>" +
+                            "<name>" + SecurityElement.Escape(profile.Name) + "</name>" +
                              "<op><![CDATA[" + profile.Op + "]]></op>" +
-                             "<value>" + profile.Value + "</value>" +
-                            "<task>" + profile.TaskName + "</task>" +
+                             "<value>" + SecurityElement.Escape(profile.Value) + "</value>" +
+                            "<task>" + SecurityElement.Escape(profile.TaskName) + "</task>" +
                             "</profile>" +
                             "</profiles>" +
                             "<scenes></scenes>" +
@@ -236,8 +239,9 @@ namespace itask
                             "</setting>", false, "UTF-8");
                 }
             }
-            catch {
-
+            catch (Exception e)
+            {
+                Logger.Error(typeof(Profiles), "profile[" + profile.Name + "] saveOrUpdate failed", e);
             }
 
 		}
@@ -247,7 +251,7 @@ namespace itask
             List<string> pnames = new List<string>();
             foreach (Profile profile in profiles.Values)
             {
-                if (profile.Enabled)
+                if (profile.Enabled && !(profile.Removed))
                 {
                     pnames.Add(profile.Name);
                 }
@@ -265,7 +269,7 @@ namespace itask
 		{
 			foreach (Profile profile in profiles.Values)
 			{
-				if (!(profile.Enabled))
+				if (!(profile.Enabled) || profile.Removed)
 					continue;
                 if (!(global.Equals(profile.Global)))
                     continue;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Security;
 namespace itask
 {
     /// <summary>
@@ -41,11 +42,10 @@ namespace itask
         public static String listScenes()
         {
             List<String> list = new List<String>();
-            // Lists every key, including scenes flagged Removed, because removal only marks the
-            // scene and never deletes it from the dictionary.
+            // Scenes flagged Removed stay in the dictionary but are left out of the list.
             foreach (String name in scenes.Keys)
             {
-                list.Add(name);
+                if (!scenes[name].Removed) list.Add(name);
             }
             return String.Join("\n", list.ToArray());
         }
@@ -73,11 +73,19 @@ namespace itask
                     // (case-insensitive), and nothing is saved when it does.
                     scene.Removed = Boolean.Parse(value);
                     break;
-                // Renaming only changes the in-memory name, so the save below looks for a file
-                // node under the new name. If none matches, a new file is written and the node
-                // with the old name stays.
+                // Renaming first deletes the node under the old name from its file, then moves the
+                // dictionary key, and the save below writes the scene under the new name.
                 case "name":
+                    if (sceneName.Equals(value))
+                    {
+                        return;
+                    }
+                    scene.Removed = true;
+                    saveOrUpdate(scene);
+                    scenes.Remove(sceneName);
                     scene.Name = value;
+                    scene.Removed = false;
+                    scenes[value] = scene;
                     break;
             }
             saveOrUpdate(scene);
@@ -125,7 +133,10 @@ namespace itask
                     unit.Removed = Boolean.Parse(value);
                     break;
                 case "name":
+                    // The unit is keyed anew, so it is found under its new name.
+                    scene.Units.Remove(unitName);
                     unit.Name = value;
+                    scene.addUnit(unit);
                     break;
                 case "type":
                     unit.Type = value;
@@ -186,9 +197,8 @@ namespace itask
             XmlNodeList propNodes = (propsNode).SelectNodes("prop");
             foreach (XmlNode propNode in propNodes)
             {
-                // Values go through Util.render on load. Names and values are later written back
-                // into the XML without escaping, so a value holding '<' or '&' yields a file that
-                // no longer loads.
+                // Values go through Util.render on load. Names and values are escaped when they
+                // are written back into the XML.
                 scene.setProp(propNode.Attributes["name"].Value, Util.render(propNode.InnerText));
             }
         }
@@ -255,9 +265,9 @@ namespace itask
                 XmlDocument doc = new XmlDocument();
                 doc.Load(pfile);
                 XmlNode setting = doc.SelectSingleNode("setting");
-                // A file without setting/scenes makes this throw, and the saveOrUpdate catch
-                // swallows it, so the remaining files are never searched.
-                XmlNode sceneNodes = setting.SelectSingleNode("scenes");
+                // A file without setting/scenes is passed over.
+                XmlNode sceneNodes = null == setting ? null : setting.SelectSingleNode("scenes");
+                if (null == sceneNodes) continue;
                 XmlNodeList sceneList = sceneNodes.SelectNodes("scene");
                 foreach (XmlNode sceneNode in sceneList)
                 {
@@ -274,7 +284,7 @@ namespace itask
                         }
                         String propStr = "";
                         foreach(String name in scene.Props.Keys){
-                            propStr += "<prop name=\"" + name + "\">"+scene.Props[name]+"</prop>";
+                            propStr += "<prop name=\"" + SecurityElement.Escape(name) + "\">"+SecurityElement.Escape(scene.Props[name])+"</prop>";
                         }
                         String unitStr = "";
                         foreach (Unit unit in scene.Units.Values)
@@ -282,13 +292,13 @@ namespace itask
                             if (unit.Removed) continue;
                             String unitPropStr = "";
                             foreach(String name in unit.Props.Keys){
-                                unitPropStr += "<prop name=\"" + name + "\">"+unit.Props[name]+"</prop>";
+                                unitPropStr += "<prop name=\"" + SecurityElement.Escape(name) + "\">"+SecurityElement.Escape(unit.Props[name])+"</prop>";
                             }
-                            unitStr += "<unit type=\"" + unit.Type + "\"><name>" + unit.Name + "</name><props>"+unitPropStr+"</props></unit>";
+                            unitStr += "<unit type=\"" + SecurityElement.Escape(unit.Type) + "\"><name>" + SecurityElement.Escape(unit.Name) + "</name><props>"+unitPropStr+"</props></unit>";
                         }
                         // Replaces the whole scene node, so anything in it besides name, props and
                         // units is dropped.
-                        sceneNode.InnerXml = "<name>" + scene.Name + "</name><props>"+propStr+"</props><units>" + unitStr + "</units>";
+                        sceneNode.InnerXml = "<name>" + SecurityElement.Escape(scene.Name) + "</name><props>"+propStr+"</props><units>" + unitStr + "</units>";
                         break;
                     }
                 }
@@ -303,8 +313,7 @@ namespace itask
         }
 
         /// <summary>
-        /// Every exception is swallowed, so a failed write leaves memory and disk out of step with
-        /// no signal.
+        /// Every exception is logged, not thrown; the change stays in memory.
         /// </summary>
         private static void saveOrUpdate(Scene scene)
         {
@@ -315,7 +324,7 @@ namespace itask
                     //property merging
                     String propStr = "";
                     foreach(String name in scene.Props.Keys){
-                        propStr += "<prop name=\"" + name + "\">"+scene.Props[name]+"</prop>";
+                        propStr += "<prop name=\"" + SecurityElement.Escape(name) + "\">"+SecurityElement.Escape(scene.Props[name])+"</prop>";
                     }
                     String unitStr = "";
                     foreach (Unit unit in scene.Units.Values)
@@ -324,18 +333,19 @@ namespace itask
                         String unitPropStr = "";
                         foreach (String name in unit.Props.Keys)
                         {
-                            unitPropStr += "<prop name=\"" + name + "\">" + unit.Props[name] + "</prop>";
+                            unitPropStr += "<prop name=\"" + SecurityElement.Escape(name) + "\">" + SecurityElement.Escape(unit.Props[name]) + "</prop>";
                         }
-                        unitStr += "<unit type=\"" + unit.Type + "\"><name>" + unit.Name + "</name><props>" + unitPropStr + "</props></unit>";
+                        unitStr += "<unit type=\"" + SecurityElement.Escape(unit.Type) + "\"><name>" + SecurityElement.Escape(unit.Name) + "</name><props>" + unitPropStr + "</props></unit>";
                     }
                     // A new file is named after the scene; characters in the name that are invalid
                     // in paths make the write fail silently.
                     String path = Context.PROJECT_DIR + "/场景-" + scene.Name + ".xml";
-                    Files.writeFile(path, "<?xml version=\"1.0\" encoding=\"utf-8\" ?><setting><monitors></monitors><profiles></profiles><scenes><scene><name>" + scene.Name + "</name><props>"+propStr+"</props><units>" + unitStr + "</units></scene></scenes><tasks></tasks></setting>", false, "UTF-8");
+                    Files.writeFile(path, "<?xml version=\"1.0\" encoding=\"utf-8\" ?><setting><monitors></monitors><profiles></profiles><scenes><scene><name>" + SecurityElement.Escape(scene.Name) + "</name><props>"+propStr+"</props><units>" + unitStr + "</units></scene></scenes><tasks></tasks></setting>", false, "UTF-8");
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Error(typeof(Scenes), "scene[" + scene.Name + "] saveOrUpdate failed", e);
             }
         }
     }

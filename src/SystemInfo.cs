@@ -54,29 +54,33 @@ namespace itask
             int ram = 0;
             try
             {
-                System.Management.ManagementObjectSearcher moSearcher = new System.Management.ManagementObjectSearcher();
-                // Already in MB, and it is re-queried on every call because free memory changes.
-                moSearcher.Query = new System.Management.SelectQuery("Win32_PerfFormattedData_PerfOS_Memory", "",  new string[] { "AvailableMBytes" });
-                System.Management.ManagementObjectCollection moCollection = moSearcher.Get();
-
-                System.Management.ManagementObjectCollection.ManagementObjectEnumerator e = moCollection.GetEnumerator();
-                long capacity = 0;
-                while (e.MoveNext())
+                // Searcher, collection and enumerator are disposed at the end of each call.
+                using (System.Management.ManagementObjectSearcher moSearcher = new System.Management.ManagementObjectSearcher())
                 {
-                    System.Management.ManagementBaseObject baseObject = e.Current;
-                    if (baseObject.Properties["AvailableMBytes"].Value != null)
+                    // Already in MB, and it is re-queried on every call because free memory changes.
+                    moSearcher.Query = new System.Management.SelectQuery("Win32_PerfFormattedData_PerfOS_Memory", "",  new string[] { "AvailableMBytes" });
+                    using (System.Management.ManagementObjectCollection moCollection = moSearcher.Get())
+                    using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator e = moCollection.GetEnumerator())
                     {
-                        try
+                        long capacity = 0;
+                        while (e.MoveNext())
                         {
-                            capacity += long.Parse(baseObject.Properties["AvailableMBytes"].Value.ToString());
+                            System.Management.ManagementBaseObject baseObject = e.Current;
+                            if (baseObject.Properties["AvailableMBytes"].Value != null)
+                            {
+                                try
+                                {
+                                    capacity += long.Parse(baseObject.Properties["AvailableMBytes"].Value.ToString());
+                                }
+                                catch
+                                {
+                                    return 0;
+                                }
+                            }
                         }
-                        catch
-                        {
-                            return 0;
-                        }
+                        ram = (int)capacity;
                     }
                 }
-                ram = (int)capacity;
             }
             catch {
             }

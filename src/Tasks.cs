@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Security;
 namespace itask
 {
     /// <summary>
-    /// Task registry keyed by task name. It mirrors Scenes but logs save failures instead of
-    /// silently dropping them.
+    /// Task registry keyed by task name. It mirrors Scenes, and logs save failures as it does.
     /// </summary>
     class Tasks
     {
@@ -259,7 +259,7 @@ namespace itask
             // Removal only takes effect in memory after the save. The save skips the flagged
             // action, so the file and the list then agree. Removing first would also work, but
             // later indices shift either way.
-            if ("removed".Equals(key))
+            if ("removed".Equals(key) && action.Removed)
             {
                 task.Actions.Remove(action);
             }
@@ -300,7 +300,9 @@ namespace itask
                 XmlDocument doc = new XmlDocument();
                 doc.Load(pfile);
                 XmlNode setting = doc.SelectSingleNode("setting");
-                XmlNode taskNodes = setting.SelectSingleNode("tasks");
+                // A file without setting/tasks is passed over.
+                XmlNode taskNodes = null == setting ? null : setting.SelectSingleNode("tasks");
+                if (null == taskNodes) continue;
                 XmlNodeList taskList = taskNodes.SelectNodes("task");
                 foreach (XmlNode taskNode in taskList)
                 {
@@ -322,11 +324,11 @@ namespace itask
                             String argStr = "";
                             foreach (String arg in action.Args)
                             {
-                                argStr += "<arg>" + arg + "</arg>";
+                                argStr += "<arg>" + SecurityElement.Escape(arg) + "</arg>";
                             }
-                            actionStr += "<action type=\"" + action.Type + "\" op=\"" + action.Op + "\" label=\"" + action.Label + "\"><args>" + argStr + "</args></action>";
+                            actionStr += "<action type=\"" + SecurityElement.Escape(action.Type) + "\" op=\"" + SecurityElement.Escape(action.Op) + "\" label=\"" + SecurityElement.Escape(action.Label) + "\"><args>" + argStr + "</args></action>";
                         }
-                        taskNode.InnerXml = "<name>" + task.Name + "</name><actions>" + actionStr + "</actions>";
+                        taskNode.InnerXml = "<name>" + SecurityElement.Escape(task.Name) + "</name><actions>" + actionStr + "</actions>";
                         break;
                     }
                 }
@@ -353,18 +355,19 @@ namespace itask
                 if (!update(task))
                 {
                     String actionStr = "";
-                    // Unlike update, this loop writes actions flagged Removed too.
+                    // Like update, this loop leaves out actions flagged Removed.
                     foreach (Action action in task.Actions)
                     {
+                        if (action.Removed) continue;
                         String argStr = "";
                         foreach (String arg in action.Args)
                         {
-                            argStr += "<arg>" + arg + "</arg>";
+                            argStr += "<arg>" + SecurityElement.Escape(arg) + "</arg>";
                         }
-                        actionStr += "<action type=\"" + action.Type +"\" op=\"" + action.Op +"\" label=\"" + action.Label + "\"><args>" + argStr + "</args></action>";
+                        actionStr += "<action type=\"" + SecurityElement.Escape(action.Type) +"\" op=\"" + SecurityElement.Escape(action.Op) +"\" label=\"" + SecurityElement.Escape(action.Label) + "\"><args>" + argStr + "</args></action>";
                     }
                     String path = Context.PROJECT_DIR + "/任务-" + task.Name + ".xml";
-                    Files.writeFile(path, "<?xml version=\"1.0\" encoding=\"utf-8\" ?><setting><monitors></monitors><profiles></profiles><scenes></scenes><tasks><task><name>" + task.Name + "</name><actions>" + actionStr + "</actions></task></tasks></setting>", false, "UTF-8");
+                    Files.writeFile(path, "<?xml version=\"1.0\" encoding=\"utf-8\" ?><setting><monitors></monitors><profiles></profiles><scenes></scenes><tasks><task><name>" + SecurityElement.Escape(task.Name) + "</name><actions>" + actionStr + "</actions></task></tasks></setting>", false, "UTF-8");
                     Logger.Debug(typeof(Tasks), "file ["+path+"] created");
                 }
             }

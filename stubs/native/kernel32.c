@@ -22,8 +22,8 @@ static void sleep_ms(long ms)
 #define API __attribute__((visibility("default")))
 
 /* The file opened for reading (0), writing (1) or both (2); share flags have no meaning here.
- * -1 (HFILE_ERROR) when it cannot be opened so, or is missing. */
-API intptr_t _lopen(const char *path, int mode)
+ * -1 (HFILE_ERROR) when it cannot be opened so, or is missing. An int, as Windows' HFILE is. */
+API int _lopen(const char *path, int mode)
 {
     static const int how[] = { O_RDONLY, O_WRONLY, O_RDWR, -1 };
     if (!path || how[mode & 3] < 0) return -1;

@@ -74,6 +74,10 @@ namespace itask.Tests
             Globals.setGlobal("C_ARG", "two");
             Assert.True(step("CMD LOAD|C_LOAD|echo one", "CMD WAIT|C_WAIT|echo ${C_ARG} && echo three"));
             Assert.Equal("one\n two\nthree\n", g("C_LOAD", "C_WAIT"));
+            // Error output past the pipe's buffer is drained, so the command ends.
+            System.Threading.Tasks.Task<string> loud = System.Threading.Tasks.Task.Run(() => Apps.cmd("head -c 100000 /dev/zero >&2; echo done"));
+            Assert.True(loud.Wait(10000));
+            Assert.Equal("done\n", loud.Result);
             // PLAY does not wait for the command.
             Assert.True(step("CMD PLAY|sleep 0.3; echo bg > " + d + "/bg"));
             Assert.False(File.Exists(d + "/bg"));

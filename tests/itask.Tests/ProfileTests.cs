@@ -27,22 +27,30 @@ namespace itask.Tests
             Globals.setGlobal("P_TEMP", "20");
             Globals.setGlobal("P_TEMP", "40");
             Assert.Equal("2", Globals.getGlobal("P_HOT"));
+
+            // A removed profile fires no more and leaves PENABLED.
+            Profiles.writeProfile("pAny", "removed", "true");
+            Globals.setGlobal("P_TEMP", "41");
+            Assert.Equal("5", Globals.getGlobal("P_ANY"));
+            Assert.DoesNotContain("pAny", Globals.getGlobal("PENABLED").Split('\n'));
         }
 
         [Fact]
         public void EditingKeepsTheProjectFileInStep()
         {
             string dir = load("", profile("pEdit", "P_E", "=", "a", "pEditTask"), "", task("pEditTask", "GLOBAL WRITE|P_E_OUT|hit"));
-            Profiles.writeProfile("pEdit", "value", "b");
+            // A file of tasks alone is passed over.
+            File.WriteAllText(Path.Combine(dir, "tasks.xml"), "<setting><tasks></tasks></setting>");
+            Profiles.writeProfile("pEdit", "value", "b & <c>");
             Profiles.writeProfile("pEdit", "name", "pEdited");
             Profiles.addProfile("pNew", "P_E", "CONTAINS", "z", "pEditTask");
-            Assert.Equal("b", Profiles.readProfile("pEdited", "value"));
+            Assert.Equal("b & <c>", Profiles.readProfile("pEdited", "value"));
             Assert.Contains("pEdited", Profiles.listProfiles().Split('\n'));
             Assert.DoesNotContain("pEdit", Profiles.listProfiles().Split('\n'));
 
             // A renamed profile leaves its file and is written anew under its new name.
             Assert.Equal(0, count(dir, "test.xml", "//profile"));
-            Assert.Equal("b", text(dir, "配置-pEdited.xml", "//profile[name='pEdited']/value"));
+            Assert.Equal("b & <c>", text(dir, "配置-pEdited.xml", "//profile[name='pEdited']/value"));
             Assert.Equal("CONTAINS", text(dir, "配置-pNew.xml", "//profile[name='pNew']/op"));
 
             Profiles.writeProfile("pNew", "removed", "true");
@@ -71,9 +79,10 @@ namespace itask.Tests
         public void TaskEditsAreWrittenBackAndReload()
         {
             string dir = load("", "", "", task("tEdit", "GLOBAL WRITE|T_E|one"));
+            File.WriteAllText(Path.Combine(dir, "empty.xml"), "<setting></setting>");
             Tasks.addAction("tEdit", "GLOBAL", "WRITE", "second");
             Tasks.addActionArg("tEdit", 1, "T_E2");
-            Tasks.addActionArg("tEdit", 1, "two");
+            Tasks.addActionArg("tEdit", 1, "two & <2>");
             Tasks.writeActionArg("tEdit", 0, 1, "uno");
             Tasks.writeTask("tEdit", "name", "tEdited");
             Tasks.addTask("tFresh");
@@ -85,12 +94,12 @@ namespace itask.Tests
             Context.init(window);
             Assert.True(Tasks.performTask("tEdited"));
             Assert.Equal("uno", Globals.getGlobal("T_E"));
-            Assert.Equal("two", Globals.getGlobal("T_E2"));
+            Assert.Equal("two & <2>", Globals.getGlobal("T_E2"));
 
             Tasks.writeAction("tEdited", 0, "removed", "true");
             Assert.Equal(1, Tasks.getActionSize("tEdited"));
             Assert.Equal(0, count(dir, "test.xml", "//task"));
-            Assert.Equal("T_E2two", text(dir, "任务-tEdited.xml", "//task[name='tEdited']/actions/action[@label='second']/args"));
+            Assert.Equal("T_E2two & <2>", text(dir, "任务-tEdited.xml", "//task[name='tEdited']/actions/action[@label='second']/args"));
             Assert.Equal(1, count(dir, "任务-tEdited.xml", "//action"));
         }
 
@@ -98,22 +107,36 @@ namespace itask.Tests
         public void SceneEditsAreWrittenBack()
         {
             string dir = load("", "", "<scene><name>sEdit</name><props><prop name=\"text\">t</prop></props><units></units></scene>", "");
+            File.WriteAllText(Path.Combine(dir, "other.xml"), "<other></other>");
             Scenes.writeProp("sEdit", "width", "200");
             Scenes.addUnit("sEdit", "ok", UnitTypes.BUTTON);
-            Scenes.writeUnitProp("sEdit", "ok", "text", "OK");
-            Scenes.addScene("sNew");
+            Scenes.writeUnitProp("sEdit", "ok", "text", "OK & <go>");
+            Scenes.addScene("sNew & co");
             Assert.Equal("200", Scenes.readProp("sEdit", "width"));
             Assert.Equal("ok", Scenes.listUnits("sEdit"));
             Assert.Equal("text", Scenes.listUnitProps("sEdit", "ok"));
             Assert.Equal(UnitTypes.BUTTON, Scenes.readUnit("sEdit", "ok", "type"));
             Assert.Equal("200", text(dir, "test.xml", "//scene[name='sEdit']/props/prop[@name='width']"));
-            Assert.Equal("OK", text(dir, "test.xml", "//scene[name='sEdit']/units/unit[@type='BUTTON'][name='ok']/props/prop[@name='text']"));
-            Assert.Equal(1, count(dir, "场景-sNew.xml", "//scene[name='sNew']"));
+            Assert.Equal("OK & <go>", text(dir, "test.xml", "//scene[name='sEdit']/units/unit[@type='BUTTON'][name='ok']/props/prop[@name='text']"));
+            Assert.Equal(1, count(dir, "场景-sNew & co.xml", "//scene[name='sNew & co']"));
 
-            Scenes.writeUnit("sEdit", "ok", "removed", "true");
-            Scenes.writeScene("sNew", "removed", "true");
+            Scenes.writeUnit("sEdit", "ok", "name", "okay");
+            Assert.Equal("okay", Scenes.listUnits("sEdit"));
+            Scenes.writeUnit("sEdit", "okay", "removed", "true");
+            Scenes.writeScene("sNew & co", "removed", "true");
             Assert.Equal(0, count(dir, "test.xml", "//unit"));
-            Assert.Equal(0, count(dir, "场景-sNew.xml", "//scene"));
+            Assert.Equal(0, count(dir, "场景-sNew & co.xml", "//scene"));
+
+            // A renamed scene leaves its file and is written anew under its new name.
+            Scenes.writeScene("sEdit", "name", "sRenamed");
+            Assert.Equal("200", Scenes.readProp("sRenamed", "width"));
+            Assert.Equal(0, count(dir, "test.xml", "//scene"));
+            Assert.Equal(1, count(dir, "场景-sRenamed.xml", "//scene[name='sRenamed']"));
+
+            // A save that fails is logged.
+            File.WriteAllText(Path.Combine(dir, "broken.xml"), "<setting>");
+            Scenes.addScene("sLost");
+            Assert.Contains("scene[sLost] saveOrUpdate failed", log());
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => Scenes.getScene("sEdit").getUnit("x"));
         }
     }

@@ -48,6 +48,8 @@ namespace itask.Tests
             MenuStrip menu = (MenuStrip)control("sMain", "menu");
             ToolStripMenuItem file = (ToolStripMenuItem)menu.Items[0];
             Assert.Equal("Quit", file.DropDownItems[0].Text);
+            Assert.True(run(task("sQuit", "UNIT DESTROY|sMain|menu.file.quit")));
+            Assert.Empty(file.DropDownItems);
 
             Globals.setGlobal("S_CLICKS", "0");
             ok.PerformClick();
@@ -94,6 +96,9 @@ namespace itask.Tests
             Assert.True(run(task("uShow", "UNIT SHOW|sUnits|uLIST", "UNIT WRITE|sUnits|uLIST|addItem|a", "UNIT WRITE|sUnits|uLIST|selectedIndex|0", "UNIT DESTROY|sUnits|uBUTTON")));
             Assert.Equal("a", ((ListBox)control("sUnits", "uLIST")).SelectedItem);
             Assert.Empty(Application.OpenForms["sUnits"].Controls.Find("uBUTTON", true));
+            // A destroyed unit can be made again under its name.
+            Assert.True(run(task("uAgain", "UNIT CREATE|sUnits|uBUTTON|BUTTON")));
+            Assert.Single(Application.OpenForms["sUnits"].Controls.Find("uBUTTON", true));
             Forms.destroyScene("sUnits");
         }
 
@@ -106,7 +111,7 @@ namespace itask.Tests
         public void UnitEventsRunTheirTaskWithLocals()
         {
             load("", "", "<scene><name>sEvents</name><props></props><units>"
-                + unit("TEXTBOX", "input", prop("keyDown", "eKey") + prop("keyPress", "ePress") + prop("mouseMove", "eMove") + prop("mouseEnter", "eEnter") + prop("mouseLeave", "eLeave") + prop("allowDrop", "true") + prop("dragDrop", "eDrop"))
+                + unit("TEXTBOX", "input", prop("keyDown", "eKey") + prop("keyPress", "ePress") + prop("mouseMove", "eMove") + prop("mouseEnter", "eEnter") + prop("mouseLeave", "eLeave") + prop("allowDrop", "true") + prop("dragDrop", "eDrop") + prop("dragEnter", "eDrop"))
                 + unit("MENU", "menu", "") + unit("MENU_ITEM", "menu.edit", prop("text", "Edit") + prop("mouseEnter", "eMenu"))
                 + "</units></scene>",
                 task("eCreate", "SCENE CREATE|sEvents", "SCENE SHOW|sEvents")
@@ -133,6 +138,9 @@ namespace itask.Tests
             Assert.Equal("7", Globals.getGlobal("E_X"));
             Assert.Equal("out", Globals.getGlobal("E_IN"));
             Assert.Equal("/tmp/dropped.txt", Globals.getGlobal("E_FILE"));
+            // Text that is dragged in is no file: the task runs with an empty one.
+            raise(input, "OnDragEnter", new DragEventArgs(new DataObject(DataFormats.Text, "hi"), 0, 0, 0, DragDropEffects.Link, DragDropEffects.None));
+            Assert.Equal("", Globals.getGlobal("E_FILE"));
             raise(((MenuStrip)control("sEvents", "menu")).Items[0], "OnMouseEnter", EventArgs.Empty);
             Assert.Equal("edit", Globals.getGlobal("E_MENU"));
             Forms.destroyScene("sEvents");
